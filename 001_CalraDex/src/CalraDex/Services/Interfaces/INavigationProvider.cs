@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace MivoRo.Services.Interfaces
+{
+    public interface INavigationProvider
+    {
+        Frame NavigationFrame { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MivoRo.Models
+{
+    public class PluginData
+    {
+        public ProductData? Product { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MivoRo.Models
+{
+    public class Prerequisite
+    {
+        public string? Type { get; set; }
+        public string? Name { get; set; }
+        public string? Version { get; set; }
+    }
+}
