@@ -9,10 +9,10 @@ namespace MivoRo.Services
         public static ILogger CreateLogger()
         {
             string logFolder;
-            var executablePath = Process.GetCurrentProcess().MainModule;
-            if (executablePath != null)
+            var mainModule = Process.GetCurrentProcess().MainModule;
+            if (mainModule != null)
             {
-                logFolder = Path.GetDirectoryName(executablePath.FileName)!;
+                logFolder = Path.GetDirectoryName(mainModule.FileName)!;
             }
             else
             {
