@@ -27,9 +27,7 @@ namespace MivoRo.Services.Implementations
                 response.EnsureSuccessStatusCode();
 
                 var responseString = await response.Content.ReadAsStringAsync();
-                var productData = JsonConvert.DeserializeObject<T>(responseString);
-
-                return productData!;
+                return JsonConvert.DeserializeObject<T>(responseString)!;
             }
             catch (OperationCanceledException)
             {
